@@ -23,9 +23,9 @@ public class BusEventConsumer<T>: IBusConsumer<T>
   {
     try
     {
-      // The cast to object makes MediatR resolve handlers by the runtime type, so T need not
-      // implement INotification here.
-      await _mediator.Publish((object)message);
+      // T is not constrained to INotification, so this binds to Publish(object), which resolves
+      // handlers by the runtime type.
+      await _mediator.Publish(message);
       return BusConsumingResult.Success;
     }
     catch (Exception e)
