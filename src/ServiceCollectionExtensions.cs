@@ -25,10 +25,10 @@ public static class ServiceCollectionExtensions
     // Built with MakeGenericType because T is not constrained to INotification in this method's
     // signature.
     var eventHandlerType            = typeof(INotificationHandler<>).MakeGenericType(typeof(T));
-    var generifiedBusPublisherEmitter = typeof(BusEventGenericEmitter<>).MakeGenericType(typeof(T));
+    var emitterType                 = typeof(BusEventGenericEmitter<>).MakeGenericType(typeof(T));
     // Scoped registration: one emitter per scope, resolved by MediatR with the other handlers of
     // T.
-    services.AddScoped(eventHandlerType, generifiedBusPublisherEmitter);
+    services.AddScoped(eventHandlerType, emitterType);
     services.AddBusPublisherPool<T>(busPublisherConfiguration);
 
     return services;
